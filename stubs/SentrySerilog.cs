@@ -55,10 +55,7 @@ namespace Sentry.Serilog
             }
         }
 
-        public void Dispose()
-        {
-            SentrySdk.Flush();
-            sdk.Dispose();
-        }
+        // Closing the SDK flushes the events that it still holds.
+        public void Dispose() => sdk.Dispose();
     }
 }
