@@ -54,13 +54,13 @@ namespace Plugin.Tests
             var logger = new LoggerConfiguration().MinimumLevel.Debug().WriteTo.IikoSink().CreateLogger();
 
             logger.Debug("debug");
-            logger.Fatal("fatal");
+            logger.Fatal(new InvalidOperationException("down"), "fatal");
             logger.Information("info");
             logger.Error("error");
             logger.Error(new InvalidOperationException("boom"), "failed");
 
             var n = Environment.NewLine;
-            Assert.Equal($"WARN  debug{n}WARN  fatal{n}INFO  info{n}ERROR error{n}ERROR failed System.InvalidOperationException: boom{n}", log.ToString());
+            Assert.Equal($"WARN  debug{n}ERROR fatal System.InvalidOperationException: down{n}INFO  info{n}ERROR error{n}ERROR failed System.InvalidOperationException: boom{n}", log.ToString());
         }
 
         [Theory]

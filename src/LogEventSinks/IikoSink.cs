@@ -15,20 +15,20 @@ namespace Plugin.LogEventSinks
         }
 
         /// <summary>
-        /// Maps levels to the host log: Error with an exception keeps the exception, Information
-        /// goes to Info, and every other level, including Debug and Fatal, goes to Warn.
+        /// Maps levels to the host log: Error and Fatal go to Error, keeping an exception, Information
+        /// goes to Info, and every other level, including Debug, goes to Warn.
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
             var message = RenderLogEvent(logEvent);
 
-            if (logEvent.Level == LogEventLevel.Error && logEvent.Exception != null)
+            if (logEvent.Level >= LogEventLevel.Error && logEvent.Exception != null)
             {
                 PluginContext.Log.Error(message, logEvent.Exception);
                 return;
             }
 
-            if (logEvent.Level == LogEventLevel.Error)
+            if (logEvent.Level >= LogEventLevel.Error)
             {
                 PluginContext.Log.Error(message);
                 return;
